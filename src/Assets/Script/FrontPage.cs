@@ -162,7 +162,7 @@ public class FrontPage : MonoSingleton<FrontPage>
         gdata.frontPageCount++;
         if (GamePrefs.MusicSwitch)
         {
-            audioMgr.Play(gsetting.FrontPageBGM);
+            audioMgr.Play(gsetting.FrontPageBGM, AudioChannel.BGM);
         }
         MonoSingleton<GameSocial>.Instance.CheckFirstTimeSocialLogin();
     }
@@ -457,7 +457,7 @@ public class FrontPage : MonoSingleton<FrontPage>
             audioMgr.MusicSwitch(isOn);
             if (GamePrefs.MusicSwitch)
             {
-                audioMgr.Play(gsetting.FrontPageBGM);
+                audioMgr.Play(gsetting.FrontPageBGM, AudioChannel.BGM);
             }
             else
             {

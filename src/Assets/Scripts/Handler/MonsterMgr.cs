@@ -294,7 +294,7 @@ public class MonsterMgr : MonoBehaviour
                 if (i > 0)
                 {
                     nextTs += GetNextTs(nowCfg.FrequencyMin, nowCfg.FrequencyMax,
-                        nowCfg.AccelerateVal, nowCfg.PopMin, nowCfg.PopGroups.Count, i);
+                        nowCfg.AccelerateVal, nowCfg.PopMin, nowCfg.PopGroups.Count, i) - Time.time;
                 }
                 nowSection.Add(new PopGroupData(pcfg, totalcount, nextTs));
                 waveMonsterTotalCount += totalcount;

@@ -828,7 +828,7 @@ public class GameSaveData
 
     public bool Load()
     {
-        bool isData = true;
+        bool isData = true, noSave = true;
         foreach (SaveFlag flag in System.Enum.GetValues(typeof(SaveFlag)))
         {
             var fullpath = FullPath("_" + flag.ToString().ToLower());
@@ -836,12 +836,11 @@ public class GameSaveData
             {
                 isData &= DecodeFromBson(flag, SimpleBSON.Load(CLZF.Decompress(File.ReadAllBytes(fullpath))));
                 saveFlag &= ~flag;
-            }
-            else
-            {
-                DefaultSaveData();
+                noSave = false;
             }
         }
+        if (noSave)
+            DefaultSaveData();
 
         return isData;
     }
