@@ -49,3 +49,29 @@ public class IntegerSpriteData
         }
     }
 }
+
+public class MonoSingleton<T> : MonoBehaviour where T : MonoBehaviour
+{
+    static T instance;
+
+    public static T Instance
+    {
+        get
+        {
+            if (instance == null)
+            {
+                instance = FindObjectOfType<T>();
+                if (instance == null)
+                {
+                    instance = new GameObject(typeof(T).Name).AddComponent<T>();
+                }
+            }
+            return instance;
+        }
+    }
+
+    public virtual bool Initial()
+    {
+        return true;
+    }
+}

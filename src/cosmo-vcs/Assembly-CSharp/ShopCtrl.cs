@@ -215,7 +215,7 @@ public class ShopCtrl : MonoBehaviour
             int smallestCoin =0;
             int smallestPrice = 0;
 
-            VirtualCurrencyPack[] packs = iabMgr.cosmoIABAsset.GetCurrencyPacks();
+            VirtualCurrencyPack[] packs = iabMgr.jalvarexIABAsset.GetCurrencyPacks();
             foreach (VirtualCurrencyPack pack in packs)
             {
                 PurchaseWithMarket purchase = pack.PurchaseType as PurchaseWithMarket;

@@ -369,7 +369,7 @@ public class InGameMgr : MonoSingleton<InGameMgr> {
             obj.SetActive(false);
         }
 
-        if (gdata.nowPlayMode == PlayMode.Chanllenge) {
+        if (gdata.nowPlayMode == PlayMode.Challenge) {
             playerWaveUI.text = "1";
             playerWaveUI.transform.parent.gameObject.SetActive(true);
             normalStageText.transform.parent.gameObject.SetActive(false);
@@ -765,7 +765,7 @@ public class InGameMgr : MonoSingleton<InGameMgr> {
         int starUp = 0;
 
         //ChanllengeMode On
-        if (gdata.nowPlayMode == PlayMode.Chanllenge 
+        if (gdata.nowPlayMode == PlayMode.Challenge 
             && gdata.GetHistoryRecord(HistoryRecordType.ChallengeWaveBest) < playerWaveClearNum) {
             gdata.SetHistoryRecord(HistoryRecordType.ChallengeWaveBest, playerWaveClearNum);
         }
@@ -1297,7 +1297,7 @@ public class InGameMgr : MonoSingleton<InGameMgr> {
     }
 
     public void DebugKeyCalcZombieBonus() {
-        if (gdata.nowPlayMode == PlayMode.Chanllenge) {
+        if (gdata.nowPlayMode == PlayMode.Challenge) {
             StringBuilder fullSB = new StringBuilder("wave,earnMax,coinBonus,total,,this wave mobs");
             List<WaveConfig> waveconfigs = gdata.stageCfg.WaveCfgList;
             int earnCoin = 0;

@@ -247,7 +247,7 @@ public class GameData : MonoSingleton<GameData>
 
     public void LoadStage(PlayMode playMode, int stageNumber)
     {
-        if (playMode == PlayMode.Zombie)
+        if (playMode == PlayMode.Challenge)
         {
             stageCfg = new StageConfig("stage_zombie");
         }

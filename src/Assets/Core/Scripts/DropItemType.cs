@@ -1,0 +1,7 @@
+// the drop types of Configs/bonus
+public enum DropItemType
+{
+    Coin,
+    Token,
+    Bullet
+}

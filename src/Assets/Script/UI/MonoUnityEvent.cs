@@ -1,0 +1,7 @@
+using System;
+using UnityEngine;
+using UnityEngine.Events;
+
+[Serializable]
+public class MonoUnityEvent : UnityEvent<MonoBehaviour> {
+}

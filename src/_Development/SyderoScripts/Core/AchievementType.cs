@@ -1,0 +1,30 @@
+// declaration order = order on the achievement page
+public enum AchievementType
+{
+    None,
+    BigSpender,
+    Thankyou,
+    StarsCollector,
+    Veteran,
+    Survivor,
+    RiseUp,
+    Shootthemup,
+    FireInTheHole,
+    NukeLaunchDetected,
+    MineCrafter,
+    PistolMaster,
+    ShotgunMaster,
+    MachinegunMaster,
+    MinigunMaster,
+    GrenadeMaster,
+    NukeMaster,
+    TacticalmineMaster,
+    Unbreakable,
+    Terminator,
+    KillingMachine,
+    HorseHunter,
+    AlpacaHunter,
+    BloodyBearHunter,
+    PsychoRabbitHunter,
+    IronBreaker
+}

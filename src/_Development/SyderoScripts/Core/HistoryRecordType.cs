@@ -1,0 +1,28 @@
+public enum HistoryRecordType
+{
+    CoinSpend,
+    IAPCount,
+    StarCount,
+    WinCount,
+    ChallengeWaveBest,
+    GameOverCount,
+    WeaponUnlockCount,
+    UseGrenadeCount,
+    UseNukeCount,
+    UseTacticalmineCount,
+    UpgradePistolCount,
+    UpgradeShotgunCount,
+    UpgradeMachinegunCount,
+    UpgradeMinigunCount,
+    UpgradeGrenadeCount,
+    UpgradeNukeCount,
+    UpgradeTacticalmineCount,
+    UpgradeGateHPCount,
+    CriticalKillCount,
+    MonsterKillCount,
+    BigHorseKillCount,
+    BigAlpacaKillCount,
+    BigBearKillCount,
+    BigRabbitKillCount,
+    BigIronKillCount
+}

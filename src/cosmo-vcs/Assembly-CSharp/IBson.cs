@@ -1,0 +1,6 @@
+public interface IBson
+{
+    Kernys.Bson.BSONObject EncodeToBson();
+
+    bool DecodeFromBson(Kernys.Bson.BSONObject bson);
+}
