@@ -226,6 +226,7 @@ public class GameData : MonoSingleton<GameData>
                 }
                 //INIT
                 weapon.remainBullet = weapon.cfg.InitBullet;
+                weapon.loadedBullet = 0;
             }
         }
         else
@@ -239,6 +240,7 @@ public class GameData : MonoSingleton<GameData>
                     continue;
                 }
                 weapon.remainBullet = saveData.GetBullet(key);
+                weapon.loadedBullet = 0;
             }
         }
     }
