@@ -176,6 +176,10 @@ public static class Host {
 			Print(t.name + ": " + slider.value.ToString("0.##", CultureInfo.InvariantCulture));
 		else if (text != null && text.text.Trim().Length > 0)
 			Print(t.name + ": " + text.text.Trim().Replace("\r", "").Replace("\n", " / "));
+		else if (t.GetComponent<Collider2D>() != null && t.GetComponent<SpriteRenderer>() != null && !(t is RectTransform)) {
+			Vector3 p = Camera.main.WorldToScreenPoint(t.position);
+			Print(t.name + " at " + Mathf.RoundToInt(p.x) + " " + Mathf.RoundToInt(p.y));
+		}
 		for (int i = 0; i < t.childCount; i++)
 			Show(t.GetChild(i));
 	}
