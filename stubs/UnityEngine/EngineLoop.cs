@@ -16,6 +16,7 @@ namespace UnityEngine {
 		internal static int s_Suspend;
 		static bool s_InFrame;
 		static readonly List<GameObject> s_Objects = new List<GameObject>();
+		internal static readonly List<ScriptableObject> s_Assets = new List<ScriptableObject>();
 		static readonly List<Behaviour> s_ToStart = new List<Behaviour>();
 		static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
 		static List<Coroutine> s_EndOfFrame = new List<Coroutine>();
@@ -68,6 +69,9 @@ namespace UnityEngine {
 					c.m_Destroyed = true;
 			}
 			s_Objects.Clear();
+			foreach (var so in s_Assets)
+				so.m_Destroyed = true;
+			s_Assets.Clear();
 			s_ToStart.Clear();
 			s_Coroutines.Clear();
 			s_EndOfFrame.Clear();

@@ -83,6 +83,7 @@ namespace UnityEngine {
 
 		public static ScriptableObject CreateInstance(Type type) {
 			var so = (ScriptableObject)Activator.CreateInstance(type, true);
+			EngineLoop.s_Assets.Add(so);
 			EngineLoop.SendMessage(so, "Awake");
 			EngineLoop.SendMessage(so, "OnEnable");
 			return so;
