@@ -271,6 +271,9 @@ public class MenuTests : Play {
 		Assert.Contains(AudioMgr.Instance.GetComponents<AudioSource>(), s => s.isPlaying && s.mute && s.clip.name == "click");
 		Do("click musicToggle");
 		Assert.False(Heard(bgm));
+		Do("click stage01", "click playButton", "wait 1");
+		Assert.True(bgm.isPlaying);
+		Assert.False(Heard(bgm));
 		Do("click musicToggle");
 		Assert.True(Heard(bgm));
 	}

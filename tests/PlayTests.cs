@@ -148,6 +148,40 @@ public class PlayTests : Play {
 	}
 
 	[Fact]
+	public void ANukeLeavesADebuffThatHurtsOverTime() {
+		var upgrades = File.ReadAllText(Path.Combine(Resources.RootPath, "Configs", "upgrade.csv"));
+		Resources_With("Configs/upgrade", upgrades.Replace("nuke,peltattack,ability_peltattack,absolute,upgrade_peltattack,200,", "nuke,peltattack,ability_peltattack,absolute,upgrade_peltattack,1,"));
+		StageOneGroup(3, "1,zombie");
+		Boot();
+		Data.SetWeaponUnlock("nuke");
+		PlayStage();
+		var z = Next("zombie");
+		Do("drag drag_nuke 360 640");
+		Assert.True(WaitFor(() => z.NowHP < 30, 4, 0.05f));
+		Assert.Equal(29, z.NowHP);                              // the blast: 1 (its upgrade level 1)
+		Assert.True(WaitFor(() => z.NowHP == 14, 5, 0.05f));    // then 3 ticks of 5
+		Do("wait 2");
+		Assert.Equal(14, z.NowHP);
+	}
+
+	[Fact]
+	public void TheSupporterDropsItemsWhenShot() {
+		Resources_With("Configs/bonus", "bonusname,bonus0\nprob,1\nshowUpT1,0\nshowUpT2,0\nstayTime,5\nspeed,1\ndrop\n,coin,1,5,\n");
+		StageOneGroup(20, "1,zombie");
+		Boot();
+		PlayStage();
+		SupporterCtrl s = null;
+		Assert.True(WaitFor(() => (s = UnityEngine.Object.FindObjectOfType<SupporterCtrl>()) != null, 3));
+		Do("wait 1");
+		Do("tap " + At(s), "wait 1");
+		var coin = GameObject.Find("drop_coin");
+		Assert.NotNull(coin);
+		int coins = Data.GameCoin;
+		Assert.Contains("Got Coin  +5", Do("tap " + Screen(coin.transform.position), "wait 0.1"));
+		Assert.Equal(coins + 5, Data.GameCoin);
+	}
+
+	[Fact]
 	public void Job06_AnIdlePlayerLosesTheGateToSpitsBlastsAndBites() {
 		StageOneGroup(5, "1,spitter", "1,bomber,bomber,zombie");
 		Boot();
