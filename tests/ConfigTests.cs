@@ -32,9 +32,9 @@ public class ConfigTests : Play {
 
 	[Fact]
 	public void WaveTableIsReadByColumnAndPopGroupSubRowsAddToSections() {
-		Resources_With("Configs/wave", "wave,a,b\nfrequencymin,1,2\nfrequencymax,3,4\naccelerateval,0,0.5\npopmin,0.5,1\n" +
+		WithResource("Configs/wave", "wave,a,b\nfrequencymin,1,2\nfrequencymax,3,4\naccelerateval,0,0.5\npopmin,0.5,1\n" +
 			"wavedelay,1,2\nwaveenddelay,1,1\nwavewarning,0,1\npopgroup\n,g1,g1\n,,g2\n");
-		Resources_With("Configs/popgroup", "groupname,g1\ntick\n3,zombie\n2;2,bomber\ngroupname,g2\npopmin,2\ntick\n1,spitter,zombie\n");
+		WithResource("Configs/popgroup", "groupname,g1\ntick\n3,zombie\n2;2,bomber\ngroupname,g2\npopmin,2\ntick\n1,spitter,zombie\n");
 		Assert.True(Cfg.Initial());
 		var b = Cfg.GetWave("b");
 		Assert.Equal(new[] { "g1", "g2" }, b.PopGroups);
@@ -50,7 +50,7 @@ public class ConfigTests : Play {
 
 	[Fact]
 	public void UpgradeLevelsStopAtTheFirstBlankAndCostsSplitCoinAndToken() {
-		Resources_With("Configs/upgrade", "target,ability,abilitytext,displaytype,description,lv1,lv1cost,lv2,lv2cost,lv3,lv3cost\n" +
+		WithResource("Configs/upgrade", "target,ability,abilitytext,displaytype,description,lv1,lv1cost,lv2,lv2cost,lv3,lv3cost\n" +
 			"gatehp,gatehp,t,absolute,d,100,0;0,150,30;2,,99;9\n");
 		Assert.True(Cfg.Initial());
 		var up = Cfg.GetUpgrade("gatehpgatehp").AbilityWithCostList;
@@ -62,8 +62,8 @@ public class ConfigTests : Play {
 
 	[Fact]
 	public void AchievementBlocksAndBonusDropsAreParsed() {
-		Resources_With("Configs/achievement", "title,t1,Big Spender\ndescription,d1\nlevel\n1,10,5,0,,0\n2,20,0,1,dropcoin,0.1\n");
-		Resources_With("Configs/bonus", "bonusname,b\nprob,0.5\nstayTime,4\ndrop\n,coin,0.8,5,\n,bullet,0.3,2,grenade\n");
+		WithResource("Configs/achievement", "title,t1,Big Spender\ndescription,d1\nlevel\n1,10,5,0,,0\n2,20,0,1,dropcoin,0.1\n");
+		WithResource("Configs/bonus", "bonusname,b\nprob,0.5\nstayTime,4\ndrop\n,coin,0.8,5,\n,bullet,0.3,2,grenade\n");
 		Assert.True(Cfg.Initial());
 		var a = Cfg.GetAchieve(AchievementType.BigSpender);
 		Assert.Equal(new[] { 10, 20 }, a.LevelCfg.Select(l => l.ConditionVal));
@@ -79,7 +79,7 @@ public class ConfigTests : Play {
 
 	[Fact]
 	public void AMissingOrMalformedTableFailsTheLoad() {
-		Resources_With("Configs/weapon", "name,type\npistol,shot\n");
+		WithResource("Configs/weapon", "name,type\npistol,shot\n");
 		Assert.False(Cfg.Initial());
 		Assert.Null(Cfg.GetWave("w01"));
 	}

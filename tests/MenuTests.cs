@@ -160,7 +160,7 @@ public class MenuTests : Play {
 
 	[Fact]
 	public void Job14_TheCoinPageListsThePacksOfConfigsIabAndAnUnpaidBuyGivesNothingAndLeavesTheShopFree() {
-		Resources_With("Configs/iab", "itemid,coins,productid,price\ncoinA,500,coinA,1.99\ncoinB,2000,coinB,5.49\n");
+		WithResource("Configs/iab", "itemid,coins,productid,price\ncoinA,500,coinA,1.99\ncoinB,2000,coinB,5.49\n");
 		Boot();
 		var page = Do("click coinShopButton", "screen");
 		Assert.Equal("500", Val(page, "coins_1"));

@@ -40,7 +40,7 @@ public abstract class Play : IDisposable {
 	}
 
 	// A copy of the shipped Resources with some files replaced.
-	protected void Resources_With(string file, string text) {
+	protected void WithResource(string file, string text) {
 		var root = Path.Combine(dir, "res");
 		if (Resources.RootPath != root) {
 			foreach (var f in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories)) {

@@ -60,7 +60,7 @@ public class PlayTests : Play {
 		var text = File.ReadAllText(Path.Combine(Resources.RootPath, "Configs", "popgroup.csv"));
 		int from = text.IndexOf("groupname,pg_n01"), to = text.IndexOf("groupname,", from + 1);
 		var group = "groupname,pg_n01\nfrequencymin," + F(every) + "\nfrequencymax," + F(every) + "\naccelerateval,0\npopmin,0.5\ntick\n" + string.Join("\n", ticks) + "\n";
-		Resources_With("Configs/popgroup", text.Substring(0, from) + group + text.Substring(to));
+		WithResource("Configs/popgroup", text.Substring(0, from) + group + text.Substring(to));
 	}
 
 	// Stage NUMBER unlocked in the save, seen after a restart.
@@ -150,7 +150,7 @@ public class PlayTests : Play {
 	[Fact]
 	public void ANukeLeavesADebuffThatHurtsOverTime() {
 		var upgrades = File.ReadAllText(Path.Combine(Resources.RootPath, "Configs", "upgrade.csv"));
-		Resources_With("Configs/upgrade", upgrades.Replace("nuke,peltattack,ability_peltattack,absolute,upgrade_peltattack,200,", "nuke,peltattack,ability_peltattack,absolute,upgrade_peltattack,1,"));
+		WithResource("Configs/upgrade", upgrades.Replace("nuke,peltattack,ability_peltattack,absolute,upgrade_peltattack,200,", "nuke,peltattack,ability_peltattack,absolute,upgrade_peltattack,1,"));
 		StageOneGroup(3, "1,zombie");
 		Boot();
 		Data.SetWeaponUnlock("nuke");
@@ -166,7 +166,7 @@ public class PlayTests : Play {
 
 	[Fact]
 	public void TheSupporterDropsItemsWhenShot() {
-		Resources_With("Configs/bonus", "bonusname,bonus0\nprob,1\nshowUpT1,0\nshowUpT2,0\nstayTime,5\nspeed,1\ndrop\n,coin,1,5,\n");
+		WithResource("Configs/bonus", "bonusname,bonus0\nprob,1\nshowUpT1,0\nshowUpT2,0\nstayTime,5\nspeed,1\ndrop\n,coin,1,5,\n");
 		StageOneGroup(20, "1,zombie");
 		Boot();
 		PlayStage();
@@ -263,7 +263,7 @@ public class PlayTests : Play {
 	public void Job18_HoldingOnTheStoryEndComicSpeedsItUpInSteps() {
 		StageOneGroup(1, "1,zombie");
 		var stages = File.ReadAllText(Path.Combine(Resources.RootPath, "Configs", "stage_normal.csv")).Replace("\n30,w06,", "\n30,w01,");
-		Resources_With("Configs/stage_normal", stages);
+		WithResource("Configs/stage_normal", stages);
 		Boot();
 		Unlock(30);
 		PlayStage("stage30");
@@ -326,7 +326,7 @@ public class PlayTests : Play {
 
 	[Fact]
 	public void TheSecondPopGroupOfALateWaveFollowsTheFirstByItsDelay() {
-		Resources_With("Configs/stage_zombie", "wave,script,bonus,bonuscoin\n1,z07,bonus0,0.1\n");
+		WithResource("Configs/stage_zombie", "wave,script,bonus,bonuscoin\n1,z07,bonus0,0.1\n");
 		Boot();
 		Do("wait 20", "click challengeButton");                   // late in the play time
 		Assert.True(WaitFor(() => Scene == "game", 10));
