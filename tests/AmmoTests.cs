@@ -76,6 +76,7 @@ public class AmmoTests : Play {
 		weapons["pistol"].remainBullet = 9;
 		Data.LoadBullet(weapons);
 		Assert.Equal(7, weapons["shotgun"].remainBullet);
+		Assert.Equal(0, weapons["shotgun"].loadedBullet);      // the saved 7 are the whole stock
 		Assert.Equal(9, weapons["pistol"].remainBullet);
 	}
 }
