@@ -93,7 +93,8 @@ public static class GameScene {
 			B("debugAddToken", ui, 250, 40, () => igm.DebugKeyAddToken(10), null, "+10 tokens").gameObject,
 			B("debugUnlockAll", ui, 400, 40, igm.DebugKeyUnlockAll, null, "unlock all").gameObject,
 			B("debugZombieBonus", ui, 550, 40, igm.DebugKeyCalcZombieBonus, null, "coin table").gameObject,
-			B("debugNextWave", ui, 650, 100, mm.DebugToNext, null, "next wave").gameObject
+			B("debugNextWave", ui, 650, 100, mm.DebugToNext, null, "next wave").gameObject,
+			Label("debugWave", ui, "", 40, 1190, 60).gameObject
 		};
 
 		var bar = UI("weaponPanel", ui, 360, 60, 720, 120);
@@ -227,7 +228,7 @@ public static class GameScene {
 		igm.onGameEnd.AddListener(wm.OnGameEnd);
 		igm.onGameEnd.AddListener(wm.StopHoldGunShot);
 		Fields(mm, "rushWarningSound", "warning", "specialSpawnPoint", special, "supporterPrefab", SupporterPrefab(), "spawnPointList", spawns,
-			"rushWarningPage", rush, "waveClearUI", waveClear, "debugWaveText", Label("debugWave", ui, "", 40, 1190, 60));
+			"rushWarningPage", rush, "waveClearUI", waveClear, "debugWaveText", tests[5].GetComponent<Text>());
 		Fields(wm, "equipWeapon", "", "validField", valid, "fuseSignalPrefab", FusePrefab(), "dropMgr", drop, "debuffPrefab", Pre("debuffFx", typeof(SpriteRenderer), typeof(Animator)),
 			"shopCtrl", shop, "buyAmmoSound", "buy", "equipWeaponIconUI", Img("equipIcon", bar.transform, 620, 60),
 			"equipWeaponBulletUI", UI("bulletStrip", bar.transform, 560, 60, 20, 80, typeof(BulletUICtrl)).GetComponent<BulletUICtrl>(),
