@@ -16,7 +16,7 @@ public class JobTests : Play {
 	public void Job02_ANormalStageIsWonAndUnlocksTheNext() {
 		Boot();
 		PlayStage();
-		Shoot(40);
+		Assert.True(ShootUntil(() => !InGameMgr.Instance.InGame, 40));
 		var summary = Do("wait 3", "screen");
 		Assert.Contains("winTitle", summary);
 		Assert.True(Data.GetStageHistory(PlayMode.Normal, 0).star > 0);

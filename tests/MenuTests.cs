@@ -8,12 +8,6 @@ using Xunit;
 
 // The menus around play (jobs 8 to 16 and 19 of ../shared/DESIGN.md), driven through the host as a player would.
 public class MenuTests : Play {
-	// The value that `screen` prints for an object ("name: value"), or null if it is not on the screen.
-	static string Val(string screen, string name) {
-		var line = screen.Split('\n').Select(l => l.TrimEnd('\r')).FirstOrDefault(l => l.StartsWith(name + ": "));
-		return line?.Substring(name.Length + 2);
-	}
-
 	// A save made before the program starts.
 	static void Saved(Action<GameData> edit) {
 		Data.Load();

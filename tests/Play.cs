@@ -69,16 +69,27 @@ public abstract class Play : IDisposable {
 		return UnityEngine.Object.FindObjectsOfType<MonsterCtrl>().Where(m => m.NowHP > 0).ToArray();
 	}
 
-	protected static string At(Component c, float dy = 0) {
-		Vector3 p = Camera.main.WorldToScreenPoint(c.transform.position + new Vector3(0, dy, 0));
+	protected static string Screen(Vector3 world) {
+		Vector3 p = Camera.main.WorldToScreenPoint(world);
 		return Mathf.RoundToInt(p.x) + " " + Mathf.RoundToInt(p.y);
 	}
 
-	// Taps the monsters in turn, as fast as the pistol fires, for that long or until the game is over.
-	protected static void Shoot(float seconds) {
-		for (float t = 0; t < seconds && InGameMgr.Instance.InGame; t += 0.2f) {
+	protected static string At(Component c, float dy = 0) {
+		return Screen(c.transform.position + new Vector3(0, dy, 0));
+	}
+
+	// The value that `screen` prints for an object ("name: value"), or null if it is not on the screen.
+	protected static string Val(string screen, string name) {
+		var line = screen.Split('\n').FirstOrDefault(l => l.StartsWith(name + ": "));
+		return line == null ? null : line.Substring(name.Length + 2).Trim();
+	}
+
+	// Taps whatever monster is lowest, as fast as the pistol fires, until the condition holds.
+	protected static bool ShootUntil(Func<bool> done, float seconds) {
+		for (float t = 0; t < seconds && !done(); t += 0.2f) {
 			var m = Monsters().OrderBy(x => x.transform.position.y).FirstOrDefault();
 			Do(m != null ? "tap " + At(m) : "wait 0.05", "wait 0.15");
 		}
+		return done();
 	}
 }

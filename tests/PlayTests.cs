@@ -17,18 +17,7 @@ public class PlayTests : Play {
 		return cond();
 	}
 
-	// The text shown after "NAME: " on the screen, or null.
-	static string Val(string screen, string name) {
-		var line = screen.Split('\n').FirstOrDefault(l => l.StartsWith(name + ": "));
-		return line == null ? null : line.Substring(name.Length + 2).Trim();
-	}
-
 	static string Show(string name) { return Val(Do("screen"), name); }
-
-	static string Screen(Vector3 world) {
-		Vector3 p = Camera.main.WorldToScreenPoint(world);
-		return Mathf.RoundToInt(p.x) + " " + Mathf.RoundToInt(p.y);
-	}
 
 	// A live monster (of that kind) well inside the field, the lowest first.
 	static MonsterCtrl Next(string kind = null, float seconds = 10) {
@@ -44,15 +33,6 @@ public class PlayTests : Play {
 		for (int i = 0; i < 60 && m.NowHP > 0; i++)
 			Do("tap " + At(m, dy), "wait 0.2");
 		Assert.Equal(0, m.NowHP);
-	}
-
-	// Taps whatever monster is lowest until the condition holds.
-	static bool ShootUntil(Func<bool> done, float seconds) {
-		for (float t = 0; t < seconds && !done(); t += 0.2f) {
-			var m = Monsters().OrderBy(x => x.transform.position.y).FirstOrDefault();
-			Do(m != null ? "tap " + At(m) : "wait 0.05", "wait 0.15");
-		}
-		return done();
 	}
 
 	// Stage 1's pop group (pg_n01) replaced by these sections, a fixed time apart.
