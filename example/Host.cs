@@ -122,11 +122,14 @@ public static class Host {
 
 	static void Touch(Vector2 p, float seconds) {
 		var t = TouchManager.BeginTouch(p);
-		if (seconds > 0)
-			EngineLoop.Run(seconds);
-		else
-			EngineLoop.Frame();
-		TouchManager.EndTouch(t);
+		try {
+			if (seconds > 0)
+				EngineLoop.Run(seconds);
+			else
+				EngineLoop.Frame();
+		} finally {
+			TouchManager.EndTouch(t);
+		}
 		EngineLoop.Frame();
 	}
 
@@ -155,12 +158,15 @@ public static class Host {
 		Vector3 s = Camera.main.WorldToScreenPoint(go.transform.position);
 		var from = new Vector2(s.x, s.y);
 		var t = TouchManager.BeginTouch(from);
-		EngineLoop.Frame();
-		for (int i = 1; i <= 5; i++) {
-			TouchManager.MoveTouch(t, Vector2.Lerp(from, to, i / 5f));
+		try {
 			EngineLoop.Frame();
+			for (int i = 1; i <= 5; i++) {
+				TouchManager.MoveTouch(t, Vector2.Lerp(from, to, i / 5f));
+				EngineLoop.Frame();
+			}
+		} finally {
+			TouchManager.EndTouch(t);
 		}
-		TouchManager.EndTouch(t);
 		EngineLoop.Frame();
 	}
 

@@ -146,14 +146,13 @@ public class PlayTests : Play {
 
 	[Fact]
 	public void TheSupporterDropsItemsWhenShot() {
-		WithResource("Configs/bonus", "bonusname,bonus0\nprob,1\nshowUpT1,0\nshowUpT2,0\nstayTime,5\nspeed,1\ndrop\n,coin,1,5,\n");
+		WithResource("Configs/bonus", "bonusname,bonus0\nprob,1\nshowUpT1,2\nshowUpT2,2\nstayTime,5\nspeed,1\ndrop\n,coin,1,5,\n");
 		StageOneGroup(20, "1,zombie");
 		Boot();
 		PlayStage();
 		SupporterCtrl s = null;
-		Assert.True(WaitFor(() => (s = UnityEngine.Object.FindObjectOfType<SupporterCtrl>()) != null, 3));
-		Do("wait 1");
-		Do("tap " + At(s), "wait 1");
+		Assert.True(WaitFor(() => (s = UnityEngine.Object.FindObjectOfType<SupporterCtrl>()) != null, 3, 1 / 60f));
+		Assert.DoesNotContain("E:", Do("tap " + At(s), "wait 1"));	// in the frame it is made
 		var coin = GameObject.Find("drop_coin");
 		Assert.NotNull(coin);
 		int coins = Data.GameCoin;

@@ -44,6 +44,7 @@ namespace TouchScript {
 		public IList<ITouch> ActiveTouches { get { return new List<ITouch>(touches); } }
 
 		public static ITouch BeginTouch(Vector2 screenPos) {
+			EngineLoop.StartPending();
 			TouchPoint t = new TouchPoint { Position = screenPos };
 			instance.touches.Add(t);
 			Gesture.Bind(t);
@@ -52,23 +53,29 @@ namespace TouchScript {
 		}
 
 		public static void MoveTouch(ITouch t, Vector2 screenPos) {
+			EngineLoop.StartPending();
 			((TouchPoint)t).Position = screenPos;
 			Gesture.Move(t);
 		}
 
 		public static void EndTouch(ITouch t) {
+			EngineLoop.StartPending();
 			if (!instance.touches.Remove(t)) return;
 			Raise(instance.TouchesEnded, t);
 			Gesture.End(t);
 		}
 
-		// Handlers of objects destroyed without OnDisable (EngineLoop.Reset) are skipped.
+		// Handlers of objects destroyed without OnDisable (EngineLoop.Reset) are skipped; a handler that throws is logged, as Unity does, and the touch goes on.
 		static void Raise(EventHandler<TouchEventArgs> handler, ITouch t) {
 			if (handler == null) return;
 			foreach (EventHandler<TouchEventArgs> h in handler.GetInvocationList()) {
 				UnityEngine.Object o = h.Target as UnityEngine.Object;
 				if (h.Target is UnityEngine.Object && o == null) continue;
-				h(instance, new TouchEventArgs(new List<ITouch> { t }));
+				try {
+					h(instance, new TouchEventArgs(new List<ITouch> { t }));
+				} catch (Exception e) {
+					Debug.LogException(e);
+				}
 			}
 		}
 	}

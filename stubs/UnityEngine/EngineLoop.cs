@@ -207,7 +207,8 @@ namespace UnityEngine {
 					RefreshTree(go);
 		}
 
-		static void StartPending() {
+		// Also before the host's input is delivered: in Unity a new object's Start runs before any input reaches it.
+		internal static void StartPending() {
 			for (int pass = 0; pass < 10 && s_ToStart.Count > 0; pass++) {
 				var list = s_ToStart.ToArray();
 				s_ToStart.Clear();

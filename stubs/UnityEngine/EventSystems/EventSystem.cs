@@ -14,8 +14,9 @@ namespace UnityEngine.EventSystems {
 		}
 
 		// A pointer press and release on go, as the input module sends them: down and up to the object (or nearest parent)
-		// that handles the press, then click if that same object handles clicks.
+		// that handles the press, then click if that same object handles clicks. New objects get their Start first, as in Unity.
 		public static void Click(GameObject go) {
+			EngineLoop.StartPending();
 			var data = new PointerEventData(current);
 			var press = ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler);
 			if (press == null)
@@ -28,10 +29,12 @@ namespace UnityEngine.EventSystems {
 		}
 
 		public static void PointerDown(GameObject go) {
+			EngineLoop.StartPending();
 			ExecuteEvents.ExecuteHierarchy(go, new PointerEventData(current), ExecuteEvents.pointerDownHandler);
 		}
 
 		public static void PointerUp(GameObject go) {
+			EngineLoop.StartPending();
 			ExecuteEvents.ExecuteHierarchy(go, new PointerEventData(current), ExecuteEvents.pointerUpHandler);
 		}
 	}

@@ -25,8 +25,13 @@ namespace UnityEngine.EventSystems {
 
 		public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler {
 			var handlers = Handlers<T>(target);
-			foreach (var h in handlers)
-				functor(h, eventData);
+			foreach (var h in handlers) {
+				try {
+					functor(h, eventData);
+				} catch (System.Exception e) {
+					Debug.LogException(e);
+				}
+			}
 			return handlers.Count > 0;
 		}
 
