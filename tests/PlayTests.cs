@@ -161,6 +161,18 @@ public class PlayTests : Play {
 	}
 
 	[Fact]
+	public void ThePausePageWorksAfterHeavyFireBusiedEverySoundSource() {
+		StageOneGroup(20, "1,bearbig");
+		Boot();
+		Data.SetWeaponUnlock("minigun");
+		PlayStage();
+		var m = Next("bearbig");
+		Do("click weapon_minigun", "hold " + At(m) + " 1", "click pauseButton");
+		Assert.DoesNotContain("E:", Do("click resumeButton"));
+		Assert.Null(Show("resumeButton"));
+	}
+
+	[Fact]
 	public void Job06_AnIdlePlayerLosesTheGateToSpitsBlastsAndBites() {
 		StageOneGroup(5, "1,spitter", "1,bomber,bomber,zombie");
 		Boot();

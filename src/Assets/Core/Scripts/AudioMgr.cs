@@ -246,10 +246,16 @@ public class AudioMgr : MonoSingleton<AudioMgr>
                 index = m_idleSrcIndex[0];
                 m_idleSrcIndex.RemoveAt(0);
             }
-            else
+            else if (m_playSrcIndex.Count > 0)
             {
                 index = m_playSrcIndex[0];
                 m_playSrcIndex.RemoveAt(0);
+            }
+            else
+            {
+                index = m_pauseSrcIndex[0];
+                m_pauseSrcIndex.RemoveAt(0);
+                m_pauseSrcTime.RemoveAt(0);
             }
             m_playSrcIndex.Add(index);
             return m_dynSrc[index];
