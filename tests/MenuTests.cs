@@ -59,6 +59,14 @@ public class MenuTests : Play {
 	}
 
 	[Fact]
+	public void AmmoBoughtOnTheFrontPageIsInTheSaveAtOnce() {
+		Boot();
+		Data.GameCoin = 2000;
+		Do("click shopButton", "click unlock_shotgun", "wait 1.5", "click ruleClose", "click buyAmmo_shotgun");
+		Assert.Equal("22", Val(Restart() + Do("click shopButton", "screen"), "ammo_shotgun"));
+	}
+
+	[Fact]
 	public void Job09_AGateUpgradeGivesTheNextGameAStrongerGateAndAWeaponUpgradeAppliesInPlay() {
 		Boot();
 		Data.GameCoin = 200;

@@ -170,7 +170,7 @@ public class ShopAmmoItemUICtrl : MonoBehaviour
             else
             {
                 MonoSingleton<FrontPage>.Instance.allWeapons[weapon].AddBullet(itemNumber, false);
-                gdata.Save();
+                MonoSingleton<FrontPage>.Instance.SaveData();
             }
 
             UpdateNowNumberUI(true);
