@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using Xunit;
 
@@ -82,5 +83,18 @@ public class ConfigTests : Play {
 		WithResource("Configs/weapon", "name,type\npistol,shot\n");
 		Assert.False(Cfg.Initial());
 		Assert.Null(Cfg.GetWave("w01"));
+	}
+
+	[Fact]
+	public void SoundVolumesReadTheSameUnderACommaDecimalLocale() {
+		WithResource("Configs/sound", "click,0.5\n");
+		var was = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try {
+			Assert.True(Cfg.Initial());
+		} finally {
+			CultureInfo.CurrentCulture = was;
+		}
+		Assert.Equal(0.5f, Cfg.AudioBalance.Single().Volume);
 	}
 }

@@ -137,7 +137,7 @@ public class GlobalConfig : MonoSingleton<GlobalConfig>
             {
                 if (l.Length >= 2)
                 {
-                    AudioBalance.Add(new AudioVolume(l[0], float.Parse(l[1])));
+                    AudioBalance.Add(new AudioVolume(l[0], float.Parse(l[1], System.Globalization.CultureInfo.InvariantCulture)));
                 }
             }
             return true;
