@@ -105,6 +105,20 @@ public class PlayTests : Play {
 	}
 
 	[Fact]
+	public void ASecondFingerShootsWhereItLandsNotAgainWhereTheFirstRests() {
+		StageOneGroup(20, "1,zombie");
+		Boot();
+		PlayStage();
+		var z = Next("zombie");
+		var held = TouchScript.TouchManager.BeginTouch(Camera.main.WorldToScreenPoint(z.transform.position));
+		Do("wait 0.2");
+		Assert.Equal(20, z.NowHP);
+		Do("tap " + Screen(z.transform.position + new Vector3(z.transform.position.x > 0 ? -2.5f : 2.5f, 0, 0)), "wait 0.2");
+		TouchScript.TouchManager.EndTouch(held);
+		Assert.Equal(20, z.NowHP);
+	}
+
+	[Fact]
 	public void Job05_AGrenadeBlastsWhereItIsDroppedAndAMinePullsBeforeItBlows() {
 		Boot();
 		Data.SetWeaponUnlock("grenade");

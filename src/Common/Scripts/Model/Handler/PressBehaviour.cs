@@ -26,7 +26,7 @@ public class PressBehaviour : MonoBehaviour
 
     private void OnTouchEvent(object sender, TouchEventArgs e)
     {
-        foreach (var t in touchMgr.ActiveTouches)
+        foreach (var t in e.Touches)
         {
             Vector3 worldpos = Camera.main.ScreenToWorldPoint(t.Position);
             if (CheckInRange(worldpos))
