@@ -209,6 +209,25 @@ public class PlayTests : Play {
 	}
 
 	[Fact]
+	public void ABomberKnockedBackDuringItsFuseBlowsOnceWhenItComesBack() {
+		var monsters = File.ReadAllText(Path.Combine(Resources.RootPath, "Configs", "monster.csv"));
+		WithResource("Configs/monster", monsters.Replace("\nbomber,20,", "\nbomber,60,"));    // lives through a critical shotgun hit
+		StageOneGroup(20, "1,bomber");
+		Boot();
+		Data.SetWeaponUnlock("shotgun");
+		PlayStage();
+		Do("click weapon_shotgun", "wait 1");
+		var b = Next("bomber");
+		Assert.True(WaitFor(() => b.HasStatus(MonsterCtrl.Status.Arrive), 10, 0.02f));
+		Do("tap " + At(b), "wait 0.05");
+		Assert.False(b.HasStatus(MonsterCtrl.Status.Arrive));  // knocked back
+		Assert.True(WaitFor(() => b.HasStatus(MonsterCtrl.Status.Arrive), 1, 0.02f));
+		Do("wait 2");
+		Assert.Equal(0, b.NowHP);
+		Assert.Equal(0.75f, GameObject.Find("gateHP").GetComponent<Slider>().value);  // one blast of 25
+	}
+
+	[Fact]
 	public void Job07_AKillPaysCoinsWithTheDropBonusScoresCountsBigOnesAndDropsAPickup() {
 		StageOneGroup(3, "1,zombie", "1,horsebig");
 		Boot();

@@ -349,7 +349,7 @@ public class MonsterCtrl : MonoBehaviour {
 			newPos.y = posMinY;
 			if(!HasStatus(Status.Arrive)){
 				AddStatus(Status.Arrive);
-				if(cfg.SelfDestructDamage > 0){
+				if(cfg.SelfDestructDamage > 0 && GetComponent<SelfDestructBehaviour>() == null){
 					nextCloseAttackTime = float.MaxValue;
 					var behSD = this.gameObject.AddComponent<SelfDestructBehaviour>();
 					behSD.Initial(cfg.SelfDestructFuse,cfg.SelfDestructFuseFlash,cfg.SelfDestructDamage,
