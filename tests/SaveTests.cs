@@ -57,6 +57,15 @@ public class SaveTests : Play {
 	}
 
 	[Fact]
+	public void AWeaponUnlockedAloneIsSaved() {
+		Data.Load();
+		Data.Save();
+		Data.SetWeaponUnlock("minigun");
+		Data.Save();
+		Assert.True(Reload().IsWeaponUnlock("minigun"));
+	}
+
+	[Fact]
 	public void ASaveWithMissingPartsKeepsWhatItHas() {
 		ScriptableSingleton<DefaultGameSaveData>.Instance.GameCoin = 50;
 		Data.Load();

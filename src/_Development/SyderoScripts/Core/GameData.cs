@@ -456,6 +456,7 @@ public class GameSaveData
     public void SetWeaponUnlock(string weapon)
     {
         unlockWeapon.Add(weapon);
+        saveFlag |= SaveFlag.Global;
     }
 
     public void SetUpgradeLv(string key, int lv)
