@@ -33,7 +33,7 @@ public class IntegerSpriteData
     {
         foreach (IntegerSprite sleSprite in spriteList)
         {
-            if (integer <= sleSprite.integer)
+            if (ascending ? integer <= sleSprite.integer : integer >= sleSprite.integer)
             {
                 return sleSprite.sprite;
             }

@@ -81,6 +81,6 @@ public class FloatRunner : MonoBehaviour
             format = "F" + decimalDigitLength;
         }
         GetComponent<Text>().text = nowFloat.ToString(format);
-        lastUpdated = Time.time;
+        lastUpdated = Time.realtimeSinceStartup;
     }
 }
