@@ -5,6 +5,7 @@ using UnityEngine;
 public class AudioMgr : MonoSingleton<AudioMgr>
 {
     AudioSource[] m_dynSrc;
+    Coroutine[] m_releaseCo;
 
     Dictionary<string, AudioClip> m_clip = new Dictionary<string, AudioClip>();
     Dictionary<string, float> m_volume = new Dictionary<string, float>();
@@ -42,6 +43,7 @@ public class AudioMgr : MonoSingleton<AudioMgr>
 
         int dynSize = ScriptableSingleton<GlobalSetting>.Instance.DynAudioSourceSize;
         m_dynSrc = new AudioSource[dynSize];
+        m_releaseCo = new Coroutine[dynSize];
         for (int i = 0; i < dynSize; i++)
         {
             m_dynSrc[i] = gameObject.AddComponent<AudioSource>();
@@ -110,7 +112,11 @@ public class AudioMgr : MonoSingleton<AudioMgr>
             src.Play();
             if (dynIndex >= 0)
             {
-                StartCoroutine(ReleaseChannel(dynIndex, src.clip.length));
+                if (m_releaseCo[dynIndex] != null)
+                {
+                    StopCoroutine(m_releaseCo[dynIndex]);
+                }
+                m_releaseCo[dynIndex] = StartCoroutine(ReleaseChannel(dynIndex, src.clip.length));
             }
         }
         else
