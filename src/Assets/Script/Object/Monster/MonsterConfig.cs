@@ -159,7 +159,7 @@ public class MonsterConfig : IConfig
             criticalKillLimit = Common.FloatParse(d["criticalKillLimit"], 1.0f);
             coin = Common.IntParse(d["coin"], 100);
 
-            scale = Common.FloatParse(d["scale"], 0.0f);
+            scale = Common.FloatParse(d["scale"], 1.0f);
             impactRatio = Common.FloatParse(d["impactRatio"], 0.0f);
 
             remoteAttackDamage = Common.IntParse(d["remoteAttackDamage"], 0);
