@@ -58,6 +58,7 @@ public class LangMgr : MonoSingleton<LangMgr>
         }
 
         Dictionary<string, object> data = jsonData[strlang] as Dictionary<string, object>;
+        langData.Clear();
         foreach (KeyValuePair<string, object> kvp in data)
         {
             langData[kvp.Key] = kvp.Value.ToString().Replace("\\n", Environment.NewLine);
@@ -181,6 +182,7 @@ public class LangMgr : MonoSingleton<LangMgr>
         if (key != string.Empty && !langData.TryGetValue(key, out str))
         {
             Debug.LogWarning("Lang Key is Wrong! " + key);
+            str = string.Empty;
         }
         return str;
     }
