@@ -160,7 +160,7 @@ public class MonsterMgr : MonoBehaviour
                             pd.sectionIndex += 1;
                             if (pd.sectionIndex >= pd.cfg.Sections.Count)
                             {
-                                nowSection.RemoveAt(gindex);
+                                nowSection.RemoveAt(gindex--);
                                 CheckWaveEndToNext();
                             }
                             else
