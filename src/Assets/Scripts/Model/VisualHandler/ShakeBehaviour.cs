@@ -29,7 +29,7 @@ public class ShakeBehaviour : MonoBehaviour
         {
             if (nowShakeIntensity > 0)
             {
-                transform.position = originPosition + (Vector3.Scale(shakeDirect, Random.insideUnitSphere * shakeIntensity));
+                transform.position = originPosition + (Vector3.Scale(shakeDirect, Random.insideUnitSphere * nowShakeIntensity));
                 nowShakeIntensity -= shakeDecay;
 
                 if (nowShakeIntensity <= 0)
@@ -62,6 +62,10 @@ public class ShakeBehaviour : MonoBehaviour
 
     public void StopShake()
     {
+        if (nowShakeIntensity > 0)
+        {
+            transform.position = originPosition;
+        }
         nowShakeIntensity = 0;
     }
 }
