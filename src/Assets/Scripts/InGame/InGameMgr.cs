@@ -1120,7 +1120,7 @@ public class InGameMgr : MonoSingleton<InGameMgr> {
 
     void UpdateBGM(bool musicForceChange = false, int oldIndex = 0) {
         if (GamePrefs.MusicSwitch) {
-            if (musicForceChange || gateRatioValue[gateRatioIndex].music != (gateRatioIndex > 0 ? gateRatioValue[oldIndex].music : string.Empty)) {
+            if (musicForceChange || gateRatioValue[gateRatioIndex].music != (oldIndex >= 0 ? gateRatioValue[oldIndex].music : string.Empty)) {
                 audioMgr.Play(gateRatioValue[gateRatioIndex].music, AudioChannel.BGM, false);
             }
         } else {
