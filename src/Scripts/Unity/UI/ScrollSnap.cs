@@ -83,7 +83,11 @@ public class ScrollSnap : MonoBehaviour, IBeginDragHandler, IEndDragHandler
         int target_index = start_index + indexdiff;
         if (target_index >= 0 && target_index <= count)
         {
-            StartCoroutine(SnapTo(target_index));
+            if (snapCoroutine != null)
+            {
+                StopCoroutine(snapCoroutine);
+            }
+            snapCoroutine = StartCoroutine(SnapTo(target_index));
         }
     }
     IEnumerator SnapTo(int toindex)
