@@ -716,7 +716,7 @@ public class WeaponMgr : MonoSingleton<WeaponMgr> {
 	private void DragWeapon(Vector2 screenPos, string weapon, bool cancel = false) {
 		WeaponData wd = allWeapons[weapon];
 
-		if(!inGameMgr.IsPlay || (cancel && (nowDragWeapon.Length == 0 || nowDragWeapon == weapon)) || !gdata.IsWeaponUnlock(weapon) || (wd.Lock && (nowDragWeapon.Length == 0 || nowDragWeapon == weapon))) {
+		if(!inGameMgr.IsPlay || !gdata.IsWeaponUnlock(weapon) || ((cancel || wd.Lock) && (nowDragWeapon.Length == 0 || nowDragWeapon == weapon))) {
 			GetPeltMark(weapon).gameObject.SetActive(false);
 
 			nowDragWeapon = string.Empty;
