@@ -378,7 +378,7 @@ public class FrontPage : MonoSingleton<FrontPage>
                                 if(gdata.Lang == SystemLanguage.ChineseSimplified || gdata.Lang == SystemLanguage.ChineseTraditional)
                                 {
                                     achieveObj.Initial(achieveScrollRect, userLv,
-                                    config.Title, userVal, (int)(reachCfg.ConditionVal / 10),
+                                    config.Title, userVal, reachCfg.ConditionVal / 10,
                                     reachCfg.Coin, reachCfg.Token);
                                     achieveObj.SetDes(config.Description, (reachCfg.ConditionVal / 10).ToString());
                                     break;

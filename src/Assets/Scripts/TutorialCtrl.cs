@@ -30,14 +30,12 @@ public class TutorialCtrl : MonoBehaviour {
 
     private void OnEnable()
     {
-        var escMgr = MonoSingleton<EscapeMgr>.Instance;
-        escMgr.AcceptEscape = false;
+        MonoSingleton<EscapeMgr>.Instance.AcceptEscape = false;
     }
 
     private void OnDisable()
     {
-        var escMgr = MonoSingleton<EscapeMgr>.Instance;
-        escMgr.AcceptEscape = true;
+        MonoSingleton<EscapeMgr>.Instance.AcceptEscape = true;
     }
 
     // Use this for initialization

@@ -55,8 +55,7 @@ public class HoldBehaviour : MonoBehaviour {
     {
         if (IsInvoking("Callback")) return;
 
-        var iter = touchMgr.ActiveTouches;
-        foreach (TouchScript.ITouch touch in iter)
+        foreach (TouchScript.ITouch touch in touchMgr.ActiveTouches)
         {
             if (CheckInRange(Camera.main.ScreenToWorldPoint(touch.Position)))
             {
@@ -103,8 +102,7 @@ public class HoldBehaviour : MonoBehaviour {
         {
             List<TouchScript.ITouch> hitTouches = new List<TouchScript.ITouch>();
 
-            var iter = touchMgr.ActiveTouches;
-            foreach (TouchScript.ITouch touch in iter)
+            foreach (TouchScript.ITouch touch in touchMgr.ActiveTouches)
             {
                 if (CheckInRange(Camera.main.ScreenToWorldPoint(touch.Position)))
                 {
