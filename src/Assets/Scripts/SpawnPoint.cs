@@ -41,23 +41,23 @@ public class SpawnPoint : MonoBehaviour
     public void GetMultiPosition(int posCount, List<Vector3> res)
     {
         res.Clear();
-        List<int> triggers = new List<int>();
+        List<int> divisionIndices = new List<int>();
         for (int i = 0; i < divisionCount; ++i)
         {
-            triggers.Add(i);
+            divisionIndices.Add(i);
         }
 
-        List<int> used = new List<int>();
+        List<int> remaining = new List<int>();
         for (int i = 0; i < posCount; ++i)
         {
-            if(used.Count <= 0)
+            if(remaining.Count <= 0)
             {
-                used.AddRange(triggers);
+                remaining.AddRange(divisionIndices);
             }
 
-            int pos = UnityEngine.Random.Range(0, used.Count);
-            SpawnDivision division = divisions[used[pos]];
-            used.RemoveAt(pos);
+            int pick = UnityEngine.Random.Range(0, remaining.Count);
+            SpawnDivision division = divisions[remaining[pick]];
+            remaining.RemoveAt(pick);
 
             res.Add(new Vector3(division.center.x + 
                 UnityEngine.Random.Range(-division.xDeviation, division.xDeviation), 

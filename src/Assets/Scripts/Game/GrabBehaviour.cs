@@ -34,10 +34,10 @@ public class GrabBehaviour : MonoBehaviour {
 
     void DetectRange(Vector3 worldPos)
     {
-        Collider2D[] ls = Physics2D.OverlapCircleAll(new Vector2(worldPos.x, worldPos.y), radius, targetLayer.value);
-        if(ls.Length > 0)
+        Collider2D[] colliders = Physics2D.OverlapCircleAll(new Vector2(worldPos.x, worldPos.y), radius, targetLayer.value);
+        if(colliders.Length > 0)
         {
-            foreach(var col in ls)
+            foreach(var col in colliders)
             {
                 
                 DropItemCtrl tar = col.gameObject.GetComponent<DropItemCtrl>();

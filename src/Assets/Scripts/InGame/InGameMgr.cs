@@ -891,12 +891,12 @@ public class InGameMgr : MonoSingleton<InGameMgr> {
     }
 
     int CeilToTen(float f) {
-        int i = Mathf.RoundToInt(f);
-        int j = i % 10;
-        if (j > 0) {
-            i += (10 - j);
+        int result = Mathf.RoundToInt(f);
+        int remainder = result % 10;
+        if (remainder > 0) {
+            result += (10 - remainder);
         }
-        return i;
+        return result;
     }
 
     void GAEquipTimeEvent(string weapon) {
@@ -970,11 +970,11 @@ public class InGameMgr : MonoSingleton<InGameMgr> {
         CheckAchieve(AchievementType.IronBreaker, ref rankupdata);
     }
 
-    void CheckAchieve(AchievementType atype, ref Queue<SummaryUICtrl.AchieveRankUpData> rankupdata, int custom = 1) { 
+    void CheckAchieve(AchievementType atype, ref Queue<SummaryUICtrl.AchieveRankUpData> rankupdata, int divisor = 1) { 
         HistoryRecordType htype = GameSaveData.GetRelatedHistoryRecordType(atype);
         int achieveLv = gdata.GetAchieveLv(atype);
         AchievementConfig achieCfg = gcfg.GetAchieve(atype);
-        if(achieveLv < achieCfg.LevelCfg.Count && gdata.GetHistoryRecord(htype)/custom >= achieCfg.LevelCfg[achieveLv].ConditionVal) {
+        if(achieveLv < achieCfg.LevelCfg.Count && gdata.GetHistoryRecord(htype)/divisor >= achieCfg.LevelCfg[achieveLv].ConditionVal) {
             gdata.SetAchieveLv(atype, achieveLv + 1);
             string achieveid = string.Empty;
             if(achieCfg.LevelCfg.Count > 1) {
@@ -1025,8 +1025,8 @@ public class InGameMgr : MonoSingleton<InGameMgr> {
 
             monsterKillNum++;
             if (monsterCfg.Name.EndsWith("big")) {
-                string bigcfg = monsterCfg.Name.Replace("big", string.Empty).Replace("e_", string.Empty).ToLower();
-                switch (bigcfg) {
+                string bigKind = monsterCfg.Name.Replace("big", string.Empty).Replace("e_", string.Empty).ToLower();
+                switch (bigKind) {
                     case "horse":
                         bigHorseKillNum++;
                         break;

@@ -315,10 +315,10 @@ public class MonsterCtrl : MonoBehaviour {
 
 	public void ShowCritical(Vector3 pos){
 		audioMgr.Play("cri_punch-high1_cuthigh");
-		var throwTrail = inGameMgr.GetCriticalFromPool();
-		throwTrail.transform.position = pos;
-		throwTrail.GetComponent<Animator>().SetTrigger("critical");
-		Common.ChangGOParent(throwTrail.gameObject,this.gameObject,false);
+		var criticalEffect = inGameMgr.GetCriticalFromPool();
+		criticalEffect.transform.position = pos;
+		criticalEffect.GetComponent<Animator>().SetTrigger("critical");
+		Common.ChangGOParent(criticalEffect.gameObject,this.gameObject,false);
 	}
 
 	public bool HasStatus(Status s){

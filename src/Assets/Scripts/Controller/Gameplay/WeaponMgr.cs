@@ -512,15 +512,15 @@ public class WeaponMgr : MonoSingleton<WeaponMgr> {
 			}
 		}
 		else if(equipWeapon == "shotgun") {
-			int useless = 0;
+			int shotgunAttack = 0;
 
-			if(ConsumeBullet(equipWeapon, "pistol", out useless)) {
+			if(ConsumeBullet(equipWeapon, "pistol", out shotgunAttack)) {
 				Vector3 nowPoint = new Vector3(worldPos.x, worldPos.y, showPointAni.transform.position.z);
 
 				audioMgr.Play(cfg.LaunchSound);
 
 				ShowShotPoint(nowPoint, equipWeapon);
-				DetectRange(nowPoint, cfg.Radius, useless, equipWeapon);
+				DetectRange(nowPoint, cfg.Radius, shotgunAttack, equipWeapon);
 			}
 		}
 
@@ -589,8 +589,8 @@ public class WeaponMgr : MonoSingleton<WeaponMgr> {
 		Collider2D[] targets = Physics2D.OverlapCircleAll(new Vector2(worldPos.x, worldPos.y), debuffRadius, targetLayer.value);
 		if(targets.Length > 0) {
 			foreach(Collider2D t in targets) {
-				DebuffBehaviour lkb = t.gameObject.AddComponent<DebuffBehaviour>();
-				lkb.Initial(debuffPrefab, firstlaunch, debuffAttackTick, debuffAttackPerSec);
+				DebuffBehaviour debuff = t.gameObject.AddComponent<DebuffBehaviour>();
+				debuff.Initial(debuffPrefab, firstlaunch, debuffAttackTick, debuffAttackPerSec);
 			}
 		}
 	}
@@ -881,8 +881,8 @@ public class WeaponMgr : MonoSingleton<WeaponMgr> {
 		fuseSignalList.Discard(fuseSignal.gameObject);
 	}
 
-	private Transform GetPeltMark(string name) {
-		switch(name) {
+	private Transform GetPeltMark(string weapon) {
+		switch(weapon) {
 			case "grenade":
 				return grenadePeltMark;
 			case "nuke":
