@@ -302,18 +302,18 @@ public class FrontPage : MonoSingleton<FrontPage>
             List<StageHistory> result;
             if (gdata.StageHistoryData.TryGetValue(PlayMode.Normal.ToString(), out result))
             {
-                int tmp = 0;
+                int lastUnlockedStage = 0;
                 for (int i = result.Count - 1; i >= 0; i--)
                 {
                     if (!result[i].locked)
                     {
-                        tmp = i;
+                        lastUnlockedStage = i;
                         normalSelectPageNumber = i / stageSelectContentCapacity;
                         scrollSnap.SetToIndex(normalSelectPageNumber);
                         break;
                     }
                 }
-                gdata.nowStageNumber = tmp;
+                gdata.nowStageNumber = lastUnlockedStage;
             }
         }
         else

@@ -69,9 +69,9 @@ public class GlobalConfig : MonoSingleton<GlobalConfig>
     /// <summary> 使用Name获取一个怪物的配置 </summary>
     public MonsterConfig GetMonster(string name)
     {
-        MonsterConfig lc = null;
-        monsterCfg.TryGetValue(name, out lc);
-        return lc;
+        MonsterConfig mc = null;
+        monsterCfg.TryGetValue(name, out mc);
+        return mc;
     }
 
     /// <summary> 获取配置表中所有的武器 </summary>
@@ -159,8 +159,8 @@ public class GlobalConfig : MonoSingleton<GlobalConfig>
             if (tmp.CheckField(header))
             {
                 lines.RemoveAt(0);
-                var res1 = CSVReader.TableToDict(header, lines);
-                foreach (var dic in res1)
+                var dicts = CSVReader.TableToDict(header, lines);
+                foreach (var dic in dicts)
                 {
                     T config = new T();
                     if (config.SetConfig(dic))
@@ -375,7 +375,7 @@ public class GlobalConfig : MonoSingleton<GlobalConfig>
                 float prob = 1;
                 float t1 = 0;
                 float t2 = 0;
-                float time = 10;
+                float stayTime = 10;
                 float speed = 1;
                 var result = new List<DropItemConfig>();
                 for (; i < lines.Count; i++)
@@ -405,7 +405,7 @@ public class GlobalConfig : MonoSingleton<GlobalConfig>
                             t2 = Common.FloatParse(line[1], 1);
                             break;
                         case "stayTime":
-                            time = Common.FloatParse(line[1], 1);
+                            stayTime = Common.FloatParse(line[1], 1);
                             break;
                         case "speed":
                             speed = Common.FloatParse(line[1], 1);
@@ -435,7 +435,7 @@ public class GlobalConfig : MonoSingleton<GlobalConfig>
                 }
 
                 if (groupname.Length > 0)
-                    bonusCfg.Add(groupname, new BonusConfig(groupname, prob, t1, t2, time, speed, result));
+                    bonusCfg.Add(groupname, new BonusConfig(groupname, prob, t1, t2, stayTime, speed, result));
                 else
                 {
                     Log.W(cfgFile + " config warning. no bonusname. ignore this bonus.");

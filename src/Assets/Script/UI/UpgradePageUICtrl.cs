@@ -210,8 +210,8 @@ public class UpgradePageUICtrl : MonoBehaviour {
 			if (selectedTarget.target == "gatehp") {
 				var ingameMgr = MonoSingleton<InGameMgr>.Instance;
 					ingameMgr.UpdateGateHPLimit(false);
-				float healthGap = data.AbilityWithCostList[nowlv - 1].val;
-				ingameMgr.CureGate(Mathf.RoundToInt(nextkv.val - healthGap));//fix rounding error
+				float nowHealth = data.AbilityWithCostList[nowlv - 1].val;
+				ingameMgr.CureGate(Mathf.RoundToInt(nextkv.val - nowHealth));//fix rounding error
 			}
 			else{
 				MonoSingleton<WeaponMgr>.Instance.UpdateWeaponCfg(false);

@@ -444,8 +444,8 @@ public class SummaryUICtrl : MonoBehaviour
             }
         }
         idxs.Sort();
-        foreach (int idx2 in idxs) {
-            res.Add(source[idx2]);
+        foreach (int pickedIdx in idxs) {
+            res.Add(source[pickedIdx]);
         }
     }
 

@@ -22,13 +22,13 @@ public class ShopCoinItemCtrl : MonoBehaviour
     AudioMgr audioMgr;
     ShopCtrl shopCtrl;
 
-    public void Initial(Sprite sr, int _coinNumber, string _realmoney, string _productid, int bonus, ShopCtrl _shop, string buyText)
+    public void Initial(Sprite icon, int _coinNumber, string _realmoney, string _productid, int bonus, ShopCtrl _shop, string buyText)
     {
         audioMgr = AudioMgr.Instance;
         shopCtrl = _shop;
 
         productid = _productid;
-        coinIconUI.sprite = sr;
+        coinIconUI.sprite = icon;
         coinIconUI.SetNativeSize();
         coinNumberUI.text = _coinNumber.ToString();
         realMoneyUI.text = _realmoney;

@@ -31,11 +31,11 @@ public class ScrollSnapLayout : MonoBehaviour
             child.anchorMax = new Vector2(0, 1);
             child.pivot = new Vector2(0, 1);
             var x = count % (int)dimension.x;
-            var y = count / childPerPage;
+            var page = count / childPerPage;
 
             var cell_y = count % childPerPage / (int)dimension.x;
             count++;
-            child.anchoredPosition = new Vector2(padding.x + x * (size.x + spacing.x) + (float)y * scrollSnap.rect.width, -padding.y - cell_y * (size.y + spacing.y));
+            child.anchoredPosition = new Vector2(padding.x + x * (size.x + spacing.x) + (float)page * scrollSnap.rect.width, -padding.y - cell_y * (size.y + spacing.y));
             SetSize(child, size);
         }
         size = scrollSnap.rect.size;
